@@ -185,7 +185,7 @@ namespace APIs
             // The name is passed as a parameter rather than spliced into the text, and one match
             // on first, middle or last name is enough to select a document.
             string sql = "";
-            sql += "SELECT  c._self, c.department.name ";
+            sql += "SELECT  c._self, c.employee.department ";
             sql += "FROM c WHERE ";
             sql += "STARTSWITH(c.employee.firstName, @employeeName) ";
             sql += "OR STARTSWITH(c.employee.middleName, @employeeName) ";
@@ -197,8 +197,8 @@ namespace APIs
                 new SqlParameter("@employeeName", employeeName ?? string.Empty)
             });
 
-            // The non-generic query returns dynamic rows, so _self and department.name below are
-            // resolved only at run time and must match the names in the SELECT list.
+            // The non-generic query returns dynamic rows, so _self and department below are
+            // resolved only at run time and must match the names the SELECT list gives each row.
             var objects = this.documentClient.CreateDocumentQuery(
                         UriFactory.CreateDocumentCollectionUri(databaseId, collectionId),
                         querySpec,
@@ -208,9 +208,9 @@ namespace APIs
             Console.WriteLine(string.Format("Total {0} documents to be deleted", objects.Count));
             foreach (var obj in objects)
             {
-                // Each row carries its own partition key value, taken from the department name the
+                // Each row carries its own partition key value, the name of the department the
                 // query selected, so deletes across partitions are addressed one by one.
-                RequestOptions rq = new RequestOptions { PartitionKey = new PartitionKey(obj.department.name) };
+                RequestOptions rq = new RequestOptions { PartitionKey = new PartitionKey((string)obj.department.name) };
                 // Deletes are sent one at a time; if one throws, the documents already deleted
                 // stay deleted and the final count is never printed.
                 var response = await this.documentClient.DeleteDocumentAsync(obj._self, rq);
@@ -229,8 +229,15 @@ namespace APIs
 
             FeedOptions feedOptions = new FeedOptions { EnableCrossPartitionQuery = true };
 
+            Employee employee = this.documentClient
+                .CreateDocumentQuery<Employee>(UriFactory.CreateDocumentCollectionUri(databaseId, collectionId), feedOptions)
+                .Where(d => d.Id == employeeId)
+                .AsEnumerable()
+                .First();
+
             ResourceResponse<Document> response = await this.documentClient.DeleteDocumentAsync(
-                UriFactory.CreateDocumentUri(databaseId, collectionId, employeeId));
+                UriFactory.CreateDocumentUri(databaseId, collectionId, employeeId),
+                new RequestOptions { PartitionKey = new PartitionKey(employee.EmployeeDetails.Department.Name) });
 
             Console.WriteLine("Request charge of delete operation: {0}", response.RequestCharge);
         }

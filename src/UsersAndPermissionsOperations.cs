@@ -165,10 +165,10 @@ namespace APIs
         {
             Console.WriteLine();
             Console.WriteLine("********** Deleting Permission: " + permissionId + " from User: " + user.Id + " **********");
-            // The database and collection ids are fixed literals here; the user argument is only
-            // used in the printed messages.
-            Uri permUri = UriFactory.CreatePermissionUri("mydb", "mystore", permissionId);
-            await this.documentClient.DeletePermissionAsync(permUri);
+            Permission permission = documentClient.CreatePermissionQuery(user.PermissionsLink)
+                                             .ToList()
+                                             .First(p => p.Id == permissionId);
+            await this.documentClient.DeletePermissionAsync(permission.SelfLink);
             Console.WriteLine("Deleted permission " + permissionId + " from user " + user.Id);
         }
 
