@@ -113,14 +113,19 @@ namespace APIs
 
             FeedOptions options = new FeedOptions { EnableCrossPartitionQuery = true };
 
-            // Documents are printed as the service returns them, in their stored JSON form.
-            var documents = await this.documentClient.ReadDocumentFeedAsync(
-                UriFactory.CreateDocumentCollectionUri(databaseId, collectionId), options);
-
-            foreach (var document in documents)
+            // Documents are printed as the service returns them, in their stored JSON form, page
+            // after page until the service gives no continuation.
+            do
             {
-                Console.WriteLine(document);
-            }
+                var documents = await this.documentClient.ReadDocumentFeedAsync(
+                    UriFactory.CreateDocumentCollectionUri(databaseId, collectionId), options);
+
+                foreach (var document in documents)
+                {
+                    Console.WriteLine(document);
+                }
+                options.RequestContinuation = documents.ResponseContinuation;
+            } while (!string.IsNullOrEmpty(options.RequestContinuation));
 
             Console.WriteLine();
         }
@@ -191,10 +196,10 @@ namespace APIs
             sql += "OR STARTSWITH(c.employee.middleName, @employeeName) ";
             sql += "OR STARTSWITH(c.employee.lastName, @employeeName)";
 
-            // A null name is replaced so the parameter always has a value to bind.
+            // A null or empty name binds null, which no name starts with, so it selects nothing.
             SqlQuerySpec querySpec = new SqlQuerySpec(sql, new SqlParameterCollection
             {
-                new SqlParameter("@employeeName", employeeName ?? string.Empty)
+                new SqlParameter("@employeeName", string.IsNullOrEmpty(employeeName) ? null : employeeName)
             });
 
             // The non-generic query returns dynamic rows, so _self and department below are

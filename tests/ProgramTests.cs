@@ -136,6 +136,14 @@ namespace APIs.Tests
             string output = await Run("documents", databaseId, "employees");
             Assert.Contains("\"id\": \"e1\"", output);
             Assert.Contains("\"firstName\": \"Jordan\"", output);
+
+            // Past one page of the feed.
+            for (int i = 2; i <= 101; i++)
+            {
+                await CreateEmployee(databaseId, "e" + i, "Ann", "Lee", "Sales");
+            }
+            output = await Run("documents", databaseId, "employees");
+            Assert.Equal(102, output.Split("\"id\": ").Length - 1);
         }
 
         [Fact]
@@ -204,6 +212,9 @@ namespace APIs.Tests
             Assert.DoesNotContain("\"id\": \"e1\"", output);
             Assert.DoesNotContain("\"id\": \"e2\"", output);
             Assert.Contains("\"id\": \"e3\"", output);
+
+            Assert.Contains("Total 0 documents to be deleted", await Run("delete-employees-by-name", databaseId, "employees", ""));
+            Assert.Contains("\"id\": \"e3\"", await Run("documents", databaseId, "employees"));
         }
 
         [Fact]

@@ -143,6 +143,10 @@ const handle = async (req, res) => {
   if (String(req.headers["x-ms-cosmos-is-query-plan-request"]).toLowerCase() === "true") {
     return queryPlan;
   }
+  // Like the service, a document feed read without a page size comes back 100 at a time.
+  if (req.method === "GET" && /\/docs\/?$/.test(req.url) && !req.headers["x-ms-max-item-count"]) {
+    req.headers["x-ms-max-item-count"] = "100";
+  }
   const route = userRoutes(req) || routes(req);
   if (!route) {
     res.statusCode = 400;
