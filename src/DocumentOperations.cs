@@ -163,8 +163,6 @@ namespace APIs
             Console.WriteLine("******************** Replace Document ********************");
             Console.WriteLine();
 
-            FeedOptions options = new FeedOptions { EnableCrossPartitionQuery = true };
-
             // The document is addressed by employee.Id, which must be the id of a stored document.
             ResourceResponse<Document> response = await this.documentClient.ReplaceDocumentAsync(
                 UriFactory.CreateDocumentUri(databaseId, collectionId, employee.Id), employee);
@@ -218,7 +216,7 @@ namespace APIs
                 RequestOptions rq = new RequestOptions { PartitionKey = new PartitionKey((string)obj.department.name) };
                 // Deletes are sent one at a time; if one throws, the documents already deleted
                 // stay deleted and the final count is never printed.
-                var response = await this.documentClient.DeleteDocumentAsync(obj._self, rq);
+                await this.documentClient.DeleteDocumentAsync(obj._self, rq);
             }
             // This count is the number of rows the query returned, not a tally of confirmed
             // deletes.
@@ -260,9 +258,7 @@ namespace APIs
 
             Console.WriteLine("Created a new document: " + document.Id);
             Console.WriteLine(document);
-            // The SDK converts ResourceResponse<Document> to Document implicitly, so returning the
-            // response yields its Resource, the same document printed above.
-            return response;
+            return document;
         }
     }
 }
